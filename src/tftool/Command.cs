@@ -16,6 +16,14 @@ namespace tftool
 	}
 
 	/// <summary>
+	/// Marks the structure that holds a command's arguments. The parser fills its public
+	/// fields.
+	/// </summary>
+	interface ICommandArguments
+	{
+	}
+
+	/// <summary>
 	/// Defines a factory method for creating commands.
 	/// </summary>
 	/// <returns>a command instance</returns>

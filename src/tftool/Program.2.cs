@@ -24,7 +24,10 @@ namespace tftool
 			GetBuildInfoCommand.Info,
 			GetLatestBuildInfoCommand.Info,
 			GetBuildTestResultsCommand.Info,
-			SetBuildQualityCommand.Info
+			SetBuildQualityCommand.Info,
+			GetChangesCommand.Info,
+			GetWorkItemsByQueryCommand.Info,
+			SetTestResultsCommand.Info
 		};
 
 		private static void Main(string[] args)

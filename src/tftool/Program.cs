@@ -500,7 +500,7 @@ namespace tftool
 				server = Server.Connect(arguments.server);
 			}
 
-			Test test = server.GetTest();
+			TestManagement test = server.GetTestManagement();
 			Build build = server.GetBuild();
 
 			// An invalid URI throws here, before any request is made.

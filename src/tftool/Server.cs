@@ -72,17 +72,17 @@ namespace tftool
 			return new Build(server);
 		}
 
-		public Test GetTest()
+		public TestManagement GetTestManagement()
 		{
-			return new Test(server);
+			return new TestManagement(server);
 		}
 
 		readonly TfsTeamProjectCollection server;
 	}
 
-	class Test
+	class TestManagement
 	{
-		internal Test(TfsTeamProjectCollection server)
+		internal TestManagement(TfsTeamProjectCollection server)
 		{
 			try
 			{
@@ -93,9 +93,14 @@ namespace tftool
 			{
 				Console.WriteLine("Error connecting to Test Service!");
 				Console.WriteLine(e.Message);
-				// The process exits, so a Test is never left without its service.
+				// The process exits, so a TestManagement is never left without its service.
 				Environment.Exit(1);
 			}
+		}
+
+		public ITestManagementTeamProject GetTestProject(string teamProjectName)
+		{
+			return server.GetTeamProject(teamProjectName);
 		}
 
 		public TestReport GetTestResultsForBuild(Uri buildUri, string teamProjectName)

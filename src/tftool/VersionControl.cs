@@ -7,7 +7,7 @@ using Microsoft.TeamFoundation.VersionControl.Client;
 
 namespace tftool
 {
-    class VersionControl
+    partial class VersionControl
     {
         private readonly VersionControlServer versionControlServer;
         private readonly IEnumerable projects;

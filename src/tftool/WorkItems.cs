@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Text;
 
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
@@ -43,6 +44,30 @@ namespace tftool
 			WorkItemCollection items = workItems.Query(builder.ToString());
 
 			return items;
+		}
+
+		/// <summary>
+		/// Runs the stored query of that name, from the first project that holds it, with that
+		/// project as @project. A name that no project holds ends the process with code 1.
+		/// </summary>
+		public EnumeratedWorkItemCollection GetWorkItemsArrayByQuery(string queryName)
+		{
+			foreach (Project project in workItems.Projects)
+			{
+				foreach (StoredQuery query in project.StoredQueries)
+				{
+					if (query.Name == queryName)
+					{
+						Hashtable context = new Hashtable();
+						context.Add("project", project.Name);
+						return new EnumeratedWorkItemCollection(workItems.Query(query.QueryText, context));
+					}
+				}
+			}
+
+			Console.WriteLine("Unable to find query: {0}", queryName);
+			Environment.Exit(1);
+			return null;
 		}
 
 		/// <summary>
