@@ -104,10 +104,11 @@ namespace tftool
             }
             else
             {
-                // Without describe the connection details are still printed, minus the version.
-                Console.WriteLine("Server:  " + commandLineArgs.server);
-                Console.WriteLine("Path:    " + commandLineArgs.path);
-                Console.WriteLine("Start:   " + commandLineArgs.buildUri);
+                // Without describe the connection details still go out, minus the version, on
+                // standard error, so that standard output holds the change log alone.
+                Console.Error.WriteLine("Server:  " + commandLineArgs.server);
+                Console.Error.WriteLine("Path:    " + commandLineArgs.path);
+                Console.Error.WriteLine("Start:   " + commandLineArgs.buildUri);
             }
 
             
@@ -133,8 +134,8 @@ namespace tftool
             switch (format)
             {
                 case GetChangesFormat.StringOrEmpty:
-                    // The change log ends at the first null comment, so every comment printed here
-                    // is non-null. An empty log prints nothing.
+                    // A changeset without a comment prints an empty line. An empty log prints
+                    // nothing.
                     foreach (Changeset changeSet in log) {
                         Console.WriteLine(changeSet.Comment);
                     }

@@ -74,12 +74,15 @@ namespace tftool
             EnumeratedWorkItemCollection items = workItems.GetWorkItemsArrayByQuery(commandLineArgs.query);
 
             // Only the fields of the first item returned are printed, one "Name: Value" line each.
-            // Later items are ignored.
-            foreach (EnumeratedWorkItemField item in items[0].EnumeratedFields)
+            // Later items are ignored, and a query that returns none prints nothing.
+            if (items.Count > 0)
             {
-                Console.Write(item.Name);
-                Console.Write(": ");
-                Console.WriteLine(item.Value);
+                foreach (EnumeratedWorkItemField item in items[0].EnumeratedFields)
+                {
+                    Console.Write(item.Name);
+                    Console.Write(": ");
+                    Console.WriteLine(item.Value);
+                }
             }
 
 

@@ -100,7 +100,8 @@ namespace tftool
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine(e.Message);
+				Console.Error.WriteLine(e.Message);
+				Environment.Exit(1);
 			}
 		}
 

@@ -423,6 +423,9 @@ namespace tftool
 
 				// Project and definition are trimmed, but the number is passed as given.
 				buildInfo = build.GetBuildByNumber(arguments.projectName.Trim(), arguments.buildDefinition.Trim(), arguments.buildNumber);
+			} else {
+				Console.WriteLine("Build URI or build number is required!");
+				Environment.Exit(1);
 			}
 
 			Console.WriteLine(buildInfo.DropLocation);
@@ -774,19 +777,21 @@ namespace tftool
 						{
 							sb.Append(c);
 						}
-						else if (c == (char)0x9 || c == (char)0xA || c == (char)0xD || (c >= (char)0x20 && c <= (char)0xD7FF) || (c >= (char)0xE000 && c <= (char)0xFFFD) || (c < (char)0x7F || c > (char)0x84) && (c < (char)0x86 || c > (char)0x9F) && (c < (char)0xFDD0 || c > (char)0xFDEF))
+						else if ((c == (char)0x9 || c == (char)0xA || c == (char)0xD || (c >= (char)0x20 && c <= (char)0xD7FF) || (c >= (char)0xE000 && c <= (char)0xFFFD)) && (c < (char)0x7F || c > (char)0x84) && (c < (char)0x86 || c > (char)0x9F) && (c < (char)0xFDD0 || c > (char)0xFDEF))
 						{
 							sb.Append("&");
 							sb.Append("#");
 							sb.Append("x");
 							// The cast to short keeps 16 bits, and base-16 output of a negative
-							// short is its two's-complement form, so 0xD800 still prints as
-							// "d800".
+							// short is its two's-complement form, so 0xE000 still prints as
+							// "e000".
 							sb.Append(Convert.ToString((short)c, 16));
 							sb.Append(";");
 						}
-						else
+						else if (c >= (char)0x20)
 						{
+							// Surrogate pairs pass as they are; other control characters, which
+							// XML cannot carry, are left out.
 							sb.Append(c);
 						}
 						break;
@@ -973,7 +978,7 @@ namespace tftool
 						{
 							sb.Append(c);
 						}
-						else if (c == (char)0x9 || c == (char)0xA || c == (char)0xD || (c >= (char)0x20 && c <= (char)0xD7FF) || (c >= (char)0xE000 && c <= (char)0xFFFD) || (c < (char)0x7F || c > (char)0x84) && (c < (char)0x86 || c > (char)0x9F) && (c < (char)0xFDD0 || c > (char)0xFDEF))
+						else if ((c == (char)0x9 || c == (char)0xA || c == (char)0xD || (c >= (char)0x20 && c <= (char)0xD7FF) || (c >= (char)0xE000 && c <= (char)0xFFFD)) && (c < (char)0x7F || c > (char)0x84) && (c < (char)0x86 || c > (char)0x9F) && (c < (char)0xFDD0 || c > (char)0xFDEF))
 						{
 							sb.Append("&");
 							sb.Append("#");
@@ -981,8 +986,10 @@ namespace tftool
 							sb.Append(Convert.ToString((short)c, 16));
 							sb.Append(";");
 						}
-						else
+						else if (c >= (char)0x20)
 						{
+							// Surrogate pairs pass as they are; other control characters, which
+							// XML cannot carry, are left out.
 							sb.Append(c);
 						}
 						break;

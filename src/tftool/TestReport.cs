@@ -42,15 +42,13 @@ namespace tftool
                 foreach (ITestRun testRun in enumerable)
                 {
                     Console.Write("<test-run name=\"");
-                    // The title goes into the attribute without escaping, unlike the error message
-                    // further down.
-                    Console.Write(testRun.Title);
+                    Console.Write(EscapeXML(testRun.Title));
                     Console.WriteLine("\">");
 
                     foreach (ITestCaseResult testCaseResult in testRun.QueryResults())
                     {
                         Console.Write("<test-case name=\"");
-                        Console.Write(testCaseResult.TestCaseTitle);
+                        Console.Write(EscapeXML(testCaseResult.TestCaseTitle));
                         Console.Write("\" class=\"");
                         // When the implementation string has at least three comma-separated parts,
                         // only the third part is printed. For example, "a, b, c, d" prints " c",
@@ -105,9 +103,9 @@ namespace tftool
                         b.Append("&quot;");
                     else if ((c >= 0x20 && c < 0x7f && c != '\''))
                         b.Append(c);
-                    else if (c == '\t' || c == '\n' || c == '\r' || // 0x09 \t Tab, 0x0A \n linefeed, 0x0D \r Carriage Return
+                    else if ((c == '\t' || c == '\n' || c == '\r' || // 0x09 \t Tab, 0x0A \n linefeed, 0x0D \r Carriage Return
                             (c >= 0x20 && c <= 0xD7FF) ||           // 0x20-0xD7FF
-                            (c >= 0xE000 && c <= 0xFFFD) ||         // 0xE000-0xfffd
+                            (c >= 0xE000 && c <= 0xFFFD)) &&        // 0xE000-0xfffd
                             (c < 0x7F || c > 0x84) &&
                             (c < 0x86 || c > 0x9f) &&
                             (c < 0xFDD0 || c > 0xFDEF))
@@ -116,13 +114,15 @@ namespace tftool
                         b.Append("#");
                         b.Append("x");
                         // The (short) cast wraps characters at or above 0x8000 to negative values.
-                        // Convert.ToString then writes the two's-complement form, so U+E000
-                        // becomes "ffffe000".
+                        // Convert.ToString then writes their 16-bit two's-complement form, so
+                        // U+E000 becomes "e000".
                         b.Append(Convert.ToString((short)c, 16));
                         b.Append(";");
                     }
-                    else
+                    else if (c >= 0x20)
                     {
+                        // Surrogate pairs pass as they are; other control characters, which XML
+                        // cannot carry, are left out.
                         b.Append(c);
                     }
                 }

@@ -42,8 +42,8 @@ namespace tftool
         {
             Uri uri = new Uri(buildUri);
 
-            // TakeWhile stops at the first changeset whose comment is null or starts with
-            // "***NO_CI*** " plus the build URI's path. That changeset and every later one are
+            // TakeWhile stops at the first changeset whose comment starts with "***NO_CI*** "
+            // plus the build URI's path. That changeset and every later one are
             // dropped. For a URI whose path is /Build/Build/42, the marker is "***NO_CI***
             // /Build/Build/42".
             IEnumerable<Changeset> changesets =
@@ -58,7 +58,7 @@ namespace tftool
                                                        true,
                                                        false,
                                                        false).OfType<Changeset>().TakeWhile(
-                                                           c => (c.Comment != null) &&
+                                                           c => (c.Comment == null) ||
                                                            ! c.Comment.StartsWith("***NO_CI*** " + uri.AbsolutePath)
                                                            );
 

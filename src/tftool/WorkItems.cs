@@ -26,7 +26,7 @@ namespace tftool
 
 			// Only the "Issue" work item type is queried. An empty ids array produces "in ()".
 			builder.Append(
-				"Select ID, Title, State, Description from Issue where ID in (");
+				"Select ID, Title, State, Description from WorkItems where [Work Item Type] = 'Issue' and ID in (");
 
 			int i = 0;
 			for (i = 0; i < ids.Length; i++) 
@@ -83,6 +83,12 @@ namespace tftool
 			
 			foreach (string s in fieldSplit) 
             {
+				// A blank line, as after a final newline, names no field.
+				if (s.Trim().Length == 0)
+				{
+					continue;
+				}
+
 				bool append = false;
 				string displayName="";
 				string value="";

@@ -41,7 +41,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
 
         /// <summary>
-        /// Runs "select fields from WorkItems|type [where conditions] [order by field [asc|desc]]",
+        /// Runs "select fields from WorkItems [where conditions] [order by field [asc|desc]]",
         /// the conditions joined by "and", each "[field] = 'text'", "[field] = @name" with name's
         /// value from context, or "[field] in (values)".
         /// </summary>
@@ -54,12 +54,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 throw new ArgumentException("Not a query: " + wiql);
             }
 
-            IEnumerable<WorkItem> items = collection.Data.WorkItems.Select(data => new WorkItem(data, collection));
             string from = query.Groups["from"].Value;
             if (!from.Equals("WorkItems", StringComparison.OrdinalIgnoreCase))
             {
-                items = items.Where(item => item.Type.Name.Equals(from, StringComparison.OrdinalIgnoreCase));
+                throw new ArgumentException("A query selects from WorkItems, not from " + from + ".");
             }
+            IEnumerable<WorkItem> items = collection.Data.WorkItems.Select(data => new WorkItem(data, collection));
 
             if (query.Groups["where"].Success)
             {
@@ -314,7 +314,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
 
         /// <summary>
-        /// A field's value for a query, with "ID" and "Team Project" besides the type's fields.
+        /// A field's value for a query, with "ID", "Team Project" and "Work Item Type" besides the
+        /// type's fields.
         /// </summary>
         internal object QueryValue(string field)
         {
@@ -326,6 +327,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             if (field.Equals("Team Project", StringComparison.OrdinalIgnoreCase))
             {
                 return data.Project;
+            }
+            if (field.Equals("Work Item Type", StringComparison.OrdinalIgnoreCase))
+            {
+                return data.Type;
             }
             return Fields[field].Value;
         }

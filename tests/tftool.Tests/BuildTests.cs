@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace tftool.Tests
@@ -54,6 +55,7 @@ namespace tftool.Tests
         [Theory]
         [InlineData(1, "Project name is required when searching by build number!", "buildinfo", "/buildDefinition:CI", "/buildNumber:CI_20260210.1")]
         [InlineData(1, "Build Definition is required when searching by build number!", "buildinfo", "/projectName:Demo", "/buildNumber:CI_20260210.1")]
+        [InlineData(1, "Build URI or build number is required!", "buildinfo")]
         [InlineData(2, "Did not find any builds matching criteria!", "latestbuildinfo", "/projectName:Demo", "/buildDefinition:CI", "/buildStatus:Stopped")]
         [InlineData(1, "Error querying latest build!", "latestbuildinfo", "/projectName:Demo", "/buildDefinition:CI", "/buildStatus:nosuch")]
         [InlineData(1, "Error locating build!", "buildtestresults", "/buildUri:vstfs:///Build/Build/9")]
@@ -74,6 +76,19 @@ namespace tftool.Tests
             Assert.StartsWith("<test-report>\n<test-run name=\"Unit tests CI_20260220.1\">\n", output);
             Assert.Contains("<test-case name=\"LogsEachRequest\" class=\" Demo.Tests.LogTests\" result=\"Failed\" duration=\"1250\">\n"
                 + "<message>Expected &lt;3&gt; lines &amp; got &lt;2&gt;</message>\n</test-case>\n</test-run>\n</test-report>\n", output);
+        }
+
+        [Fact]
+        public void BuildTestResults_EscapesTheTitles()
+        {
+            tool.Edit("Unit tests CI_20260220.1", "Unit \\\"tests\\\" & <CI>");
+            tool.Edit("\"LogsEachRequest\"", "\"Logs \\\"each\\\" & <request>\"");
+
+            string output = tool.Run("buildtestresults", tool.Server, "/buildUri:vstfs:///Build/Build/3");
+
+            XElement run = XElement.Parse(output).Element("test-run");
+            Assert.Equal("Unit \"tests\" & <CI>", run.Attribute("name").Value);
+            Assert.Equal("Logs \"each\" & <request>", run.Elements("test-case").Last().Attribute("name").Value);
         }
 
         [Theory]

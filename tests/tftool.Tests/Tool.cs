@@ -30,6 +30,8 @@ namespace tftool.Tests
         /// </summary>
         public string Output { get; private set; }
 
+        public string StandardOutput { get; private set; }
+
         public string Run(params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
@@ -41,11 +43,20 @@ namespace tftool.Tests
             using (Process process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
-                Output = process.StandardOutput.ReadToEnd() + error.Result;
+                StandardOutput = process.StandardOutput.ReadToEnd();
+                Output = StandardOutput + error.Result;
                 process.WaitForExit();
                 ExitCode = process.ExitCode;
             }
             return Output;
+        }
+
+        /// <summary>
+        /// Replaces text in the collection file, as JSON.
+        /// </summary>
+        public void Edit(string text, string replacement)
+        {
+            File.WriteAllText(Collection, File.ReadAllText(Collection).Replace(text, replacement));
         }
 
         /// <summary>

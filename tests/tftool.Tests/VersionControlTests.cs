@@ -38,6 +38,18 @@ namespace tftool.Tests
             Assert.Equal(ids, ChangeIds(output));
         }
 
+        [Theory]
+        [InlineData("changelog", "$/Demo")]
+        [InlineData("changeset", "/changesetIdList:1")]
+        public void ChangeLogXml_KeepsCharactersOutsideTheBasicPlaneAndLeavesOutControlCharacters(string command, string which)
+        {
+            tool.Edit("Initial import", "Initial \\u0001import \\ud83d\\ude00");
+
+            string output = tool.Run(command, tool.Server, which);
+
+            Assert.Equal("Initial import \U0001F600", XDocument.Parse(output).Descendants("change-comment").Last().Value);
+        }
+
         [Fact]
         public void Changeset_GivesEachListedChangesetOnce()
         {
@@ -62,6 +74,7 @@ namespace tftool.Tests
         [InlineData("The changeset 99 does not exist.", "changelog", "$/Demo", "/to:C99")]
         [InlineData("X1 is not a valid version spec.", "users", "$/Demo", "/version:X1")]
         [InlineData("Error retrieving changeset 999 from TFS!", "changeset", "/changesetIdList:999")]
+        [InlineData("Unhandled changes format", "changes", "$/Demo", "/buildUri:vstfs:///Build/Build/2", "/formatting:XmlWeb")]
         public void VersionControlMistakes_EndWithTheirMessage(string message, string command, params string[] args)
         {
             string output = tool.Run(new[] { command, tool.Server }.Concat(args).ToArray());
@@ -85,7 +98,18 @@ namespace tftool.Tests
             string output = tool.Run("changes", tool.Server, "/buildUri:vstfs:///Build/Build/2", "$/Demo");
 
             Assert.Equal(0, tool.ExitCode);
-            Assert.EndsWith("Start:   vstfs:///Build/Build/2\nNotes on <b> & \"quotes\"\nAdd logging\n", output);
+            Assert.Equal("Notes on <b> & \"quotes\"\nAdd logging\n", tool.StandardOutput);
+            Assert.EndsWith("Start:   vstfs:///Build/Build/2\n", output);
+        }
+
+        [Fact]
+        public void Changes_GoOnPastAChangesetWithoutAComment()
+        {
+            tool.Edit("\"comment\": \"Add logging\"", "\"comment\": null");
+
+            tool.Run("changes", tool.Server, "/buildUri:vstfs:///Build/Build/2", "$/Demo");
+
+            Assert.Equal("Notes on <b> & \"quotes\"\n\n", tool.StandardOutput);
         }
 
         [Fact]
@@ -93,7 +117,7 @@ namespace tftool.Tests
         {
             string output = tool.Run("changes", tool.Server, "/buildUri:vstfs:///Build/Build/2", "$/Demo", "/formatting:xmlweb");
 
-            XElement log = XElement.Parse(output.Substring(output.IndexOf("<change-log")));
+            XElement log = XElement.Parse(tool.StandardOutput);
             Assert.Equal(new[] { "7", "6" }, log.Elements("change-set").Select(c => c.Element("change-id").Value).ToArray());
             XElement newest = log.Element("change-set");
             Assert.Equal("Notes on <b> & \"quotes\"", newest.Element("change-comment").Value);

@@ -73,6 +73,17 @@ namespace tftool.Tests
             Assert.Equal("Title: Add logging\nState: Active\nReason: New\nDescription: Log each request.\nAssigned To: Alice Adams\n", output);
         }
 
+        [Fact]
+        public void QueryWorkItems_PrintsNothingWhenNoItemMatches()
+        {
+            tool.Edit("\"State\": \"Active\"", "\"State\": \"Closed\"");
+
+            string output = tool.Run("queryWorkItems", tool.Server, "/query:Active Issues");
+
+            Assert.Equal(0, tool.ExitCode);
+            Assert.Equal("", output);
+        }
+
         [Theory]
         [InlineData("Unable to update WorkItem Id:1. Verify that your field names were correct.", "update", "/id:1", "/fields:Nosuch:x")]
         [InlineData("Unable to save WorkItem Id:1 either state:Done or reason:Fixed were not valid", "resolve", "/id:1", "/state:Done", "/reason:Fixed")]
