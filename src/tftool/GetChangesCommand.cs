@@ -11,9 +11,9 @@ namespace tftool
         /// Exact, case-sensitive match on "stringOrEmpty" or "xmlweb". Anything else, including
         /// "XmlWeb", throws.
         /// </summary>
-        public GetChangesFormat ParseFormat(string variable)
+        public GetChangesFormat ParseFormat(string formatting)
         {
-            switch (variable)
+            switch (formatting)
             {
                 case "stringOrEmpty":
                     return GetChangesFormat.StringOrEmpty;

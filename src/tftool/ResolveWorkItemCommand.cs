@@ -77,10 +77,10 @@ namespace tftool
                 server = Server.Connect(commandLineArgs.server);
             }
 
-            WorkItems workItem = server.GetWorkItems();
+            WorkItems workItems = server.GetWorkItems();
             // Returns 0 once UpdateState returns. Any failure surfaces from UpdateState itself,
             // not through this exit code.
-            workItem.UpdateState(commandLineArgs.id, commandLineArgs.state, commandLineArgs.reason);
+            workItems.UpdateState(commandLineArgs.id, commandLineArgs.state, commandLineArgs.reason);
 
             return 0;
         }

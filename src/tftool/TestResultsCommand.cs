@@ -82,9 +82,9 @@ namespace tftool
             }
 
             WorkItems workItems = server.GetWorkItems();
-            EnumeratedWorkItemCollection eum = workItems.GetWorkItemsArrayByQuery("Test Bugs for POE");
+            EnumeratedWorkItemCollection items = workItems.GetWorkItemsArrayByQuery("Test Bugs for POE");
             // Prints, for example, "Found 3 WorkItems."
-            Console.WriteLine("Found " + eum.Count.ToString() + " WorkItems.");
+            Console.WriteLine("Found " + items.Count.ToString() + " WorkItems.");
 
 
             return 0;

@@ -9,11 +9,11 @@ namespace tftool
 {
 	class WorkItems 
 	{
-		private readonly WorkItemStore workItems;
+		private readonly WorkItemStore workItemStore;
 
 		internal WorkItems(TfsTeamProjectCollection server)
 		{
-			workItems = (WorkItemStore)(server.GetService(typeof(WorkItemStore)));
+			workItemStore = (WorkItemStore)(server.GetService(typeof(WorkItemStore)));
 		}
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace tftool
 
 			builder.Append(") order by ID");
 
-			WorkItemCollection items = workItems.Query(builder.ToString());
+			WorkItemCollection items = workItemStore.Query(builder.ToString());
 
 			return items;
 		}
@@ -52,7 +52,7 @@ namespace tftool
 		/// </summary>
 		public EnumeratedWorkItemCollection GetWorkItemsArrayByQuery(string queryName)
 		{
-			foreach (Project project in workItems.Projects)
+			foreach (Project project in workItemStore.Projects)
 			{
 				foreach (StoredQuery query in project.StoredQueries)
 				{
@@ -60,7 +60,7 @@ namespace tftool
 					{
 						Hashtable context = new Hashtable();
 						context.Add("project", project.Name);
-						return new EnumeratedWorkItemCollection(workItems.Query(query.QueryText, context));
+						return new EnumeratedWorkItemCollection(workItemStore.Query(query.QueryText, context));
 					}
 				}
 			}
@@ -78,7 +78,7 @@ namespace tftool
 		public void updateFields(int id, string fields) 
 		{
 			Console.WriteLine ("Preparing to update fields.");
-			WorkItem item = workItems.GetWorkItem (id);
+			WorkItem item = workItemStore.GetWorkItem (id);
 			string[] fieldSplit = fields.Split(new char[]{'\n'});
 			
 			foreach (string s in fieldSplit) 
@@ -153,7 +153,7 @@ namespace tftool
 
 		public void UpdateState(int id, string state, string reason)
 		{
-			WorkItem item = workItems.GetWorkItem(id);
+			WorkItem item = workItemStore.GetWorkItem(id);
 			// The state and reason are validated together by IsValid, not one at a time.
 			item.State = state;
 			item.Reason = reason;
@@ -172,7 +172,7 @@ namespace tftool
 
 		public void AddComment(int id, string comment)
 		{
-			WorkItem item = workItems.GetWorkItem (id);
+			WorkItem item = workItemStore.GetWorkItem (id);
 			// Setting History adds the comment as a new history entry when the item is saved.
 			item.History = comment;
 
@@ -190,7 +190,7 @@ namespace tftool
 
 		public void CreateWorkItem(string projectStr, string type, string title, string description, string assignTo)
 		{
-			Project project = workItems.Projects[projectStr];
+			Project project = workItemStore.Projects[projectStr];
 			WorkItemType wit = project.WorkItemTypes[type];
 			WorkItem workItem = new WorkItem(wit);
                 
