@@ -301,38 +301,32 @@ namespace tftool
 					Console.WriteLine();
 				}
 			}
-			{
-				Server server;
-				if (arguments.password != null && arguments.user != null) {
-					server = Server.Connect(arguments.server, arguments.user, arguments.password);
-				} else {
-					server = Server.Connect(arguments.server);
-				}
-
-				{
-					WorkItems workItems = server.GetWorkItems();
-
-					{
-						// One query fetches all requested items, so each is printed once whatever
-						// order the server returns.
-						Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItemCollection workItemCollection = workItems.GetWorkItems(arguments.ids);
-
-						foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem in workItemCollection)
-						{
-							Console.WriteLine("ID:{0}", workItem.Id);
-							Console.WriteLine("Type:{0}", workItem.Type.Name);
-							Console.WriteLine("Title:{0}", workItem.Title);
-							Console.WriteLine("State:{0}", workItem.State);
-							Console.WriteLine("Description:{0}", workItem.Description);
-							// Separator between items, so that multi-line descriptions can still
-							// be split per item.
-							Console.WriteLine("=============");
-						}
-
-						return 0;
-					}
-				}
+			Server server;
+			if (arguments.password != null && arguments.user != null) {
+				server = Server.Connect(arguments.server, arguments.user, arguments.password);
+			} else {
+				server = Server.Connect(arguments.server);
 			}
+
+			WorkItems workItems = server.GetWorkItems();
+
+			// One query fetches all requested items, so each is printed once whatever
+			// order the server returns.
+			Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItemCollection workItemCollection = workItems.GetWorkItems(arguments.ids);
+
+			foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem in workItemCollection)
+			{
+				Console.WriteLine("ID:{0}", workItem.Id);
+				Console.WriteLine("Type:{0}", workItem.Type.Name);
+				Console.WriteLine("Title:{0}", workItem.Title);
+				Console.WriteLine("State:{0}", workItem.State);
+				Console.WriteLine("Description:{0}", workItem.Description);
+				// Separator between items, so that multi-line descriptions can still
+				// be split per item.
+				Console.WriteLine("=============");
+			}
+
+			return 0;
 		}
 	}
 
@@ -528,14 +522,14 @@ namespace tftool
 		/// default end is covered.
 		/// </summary>
 		private static readonly DateTime TIME0 = new DateTime(1753, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-		private static readonly string TIME0_STRING = TIME0.ToString("yyyy-MM-dd HH:mm:ss K");
+		private static readonly string TIME0_STRING = TIME0.ToString(Program.UTC_DATE_FORMAT);
 
 		/// <summary>
 		/// Read once, when the type is first loaded, so the default end is the moment the arguments
 		/// class was first used, not when the query runs.
 		/// </summary>
 		private static readonly DateTime NOW = DateTime.UtcNow;
-		private static readonly string NOW_STRING = NOW.ToString("yyyy-MM-dd HH:mm:ss K");
+		private static readonly string NOW_STRING = NOW.ToString(Program.UTC_DATE_FORMAT);
 
         [Argument(ArgumentType.Required, HelpText="Server URL")]
         public string server;
@@ -675,7 +669,7 @@ namespace tftool
 				// Dates are converted to UTC before formatting, so "K" always renders as "Z", as
 				// in "2013-04-05 10:20:30 Z".
 				DateTime vDate = changeset.CreationDate.ToUniversalTime();
-				string vDateStr = EscapeXML(vDate.ToString("yyyy-MM-dd HH:mm:ss K"));
+				string vDateStr = EscapeXML(vDate.ToString(Program.UTC_DATE_FORMAT));
 
 				Console.WriteLine("<change-set>");
 					Console.Write("<change-id>");
@@ -877,7 +871,7 @@ namespace tftool
 					string vComment = EscapeXML(changeset.Comment);
 					string vCommitter = EscapeXML(changeset.Committer);
 					DateTime vDate = changeset.CreationDate.ToUniversalTime();
-					string vDateStr = EscapeXML(vDate.ToString("yyyy-MM-dd HH:mm:ss K"));
+					string vDateStr = EscapeXML(vDate.ToString(Program.UTC_DATE_FORMAT));
 
 					Console.WriteLine("<change-set>");
 						Console.Write("<change-id>");

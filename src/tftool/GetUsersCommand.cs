@@ -15,14 +15,14 @@ namespace tftool
         /// <summary>
         /// With DateTimeKind.Utc the K specifier renders "Z", so the default text ends in " Z".
         /// </summary>
-        private static readonly String TIME0_STRING = TIME0.ToString("yyyy-MM-dd HH:mm:ss K");
+        private static readonly String TIME0_STRING = TIME0.ToString(Program.UTC_DATE_FORMAT);
 
         /// <summary>
         /// Captured once when the type is initialised, so the default end of the window is that
         /// moment, not the moment of parsing.
         /// </summary>
         private static readonly DateTime NOW = DateTime.UtcNow;
-        private static readonly String NOW_STRING = NOW.ToString("yyyy-MM-dd HH:mm:ss K");
+        private static readonly String NOW_STRING = NOW.ToString(Program.UTC_DATE_FORMAT);
 
         [Argument(ArgumentType.Required, HelpText="Server URL")]
         public string server;
@@ -113,7 +113,7 @@ namespace tftool
                 DateTime date = line.Value.ToUniversalTime();
                 Console.Write(line.Key);
                 Console.Write(" | ");
-                Console.WriteLine(date.ToString("yyyy-MM-dd HH:mm:ss K"));
+                Console.WriteLine(date.ToString(Program.UTC_DATE_FORMAT));
             }
 
             return 0;

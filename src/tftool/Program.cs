@@ -88,7 +88,7 @@ namespace tftool
 						}
 						else
 						{
-							// Usage will be printed by CommandParser.
+							// Usage will be printed by Parser.
 							Environment.Exit(1);
 						}
 					}

@@ -32,8 +32,7 @@ namespace tftool
 					// backslash-separated parts are used.
 					if (user.Contains("\\"))
 					{
-						var c=new Uri(url);
-						server = new TfsTeamProjectCollection(c,new NetworkCredential(user.Split('\\')[1],password,user.Split('\\')[0]));
+						server = new TfsTeamProjectCollection(new Uri(url),new NetworkCredential(user.Split('\\')[1],password,user.Split('\\')[0]));
 					}
 					else
 					{

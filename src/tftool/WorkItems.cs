@@ -13,7 +13,7 @@ namespace tftool
 
 		internal WorkItems(TfsTeamProjectCollection server)
 		{
-			workItemStore = (WorkItemStore)(server.GetService(typeof(WorkItemStore)));
+			workItemStore = (WorkItemStore)server.GetService(typeof(WorkItemStore));
 		}
 
 		/// <summary>
@@ -28,8 +28,7 @@ namespace tftool
 			builder.Append(
 				"Select ID, Title, State, Description from WorkItems where [Work Item Type] = 'Issue' and ID in (");
 
-			int i = 0;
-			for (i = 0; i < ids.Length; i++) 
+			for (int i = 0; i < ids.Length; i++) 
 			{
 				builder.Append(int.Parse(ids[i]));
            
@@ -193,8 +192,6 @@ namespace tftool
 			Project project = workItemStore.Projects[projectStr];
 			WorkItemType wit = project.WorkItemTypes[type];
 			WorkItem workItem = new WorkItem(wit);
-                
-			FieldCollection fields = workItem.Fields;
 
 			workItem.Title = title;
 			if (description != null && description.Length > 0)
