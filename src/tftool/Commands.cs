@@ -855,14 +855,14 @@ namespace tftool
 			Console.WriteLine("<change-log>");
 
 			VersionControl version_control = server.GetVersionControl();
-			Hashtable ht = new Hashtable ();
+			Hashtable printedIds = new Hashtable ();
 
 			Console.WriteLine("<change-sets>");
 			foreach (string changesetId in arguments.changesetIdList.Split(',')) {
 				// Keys are trimmed, so " 42" and "42" count as one ID. Empty entries from doubled
 				// or trailing commas are skipped.
-				if (changesetId.Trim().Length > 0 && !ht.ContainsKey(changesetId.Trim())) {
-					ht.Add (changesetId.Trim(), changesetId.Trim());
+				if (changesetId.Trim().Length > 0 && !printedIds.ContainsKey(changesetId.Trim())) {
+					printedIds.Add (changesetId.Trim(), changesetId.Trim());
 
 					// The entry is passed and echoed below exactly as typed, including any spaces.
 					// Only the duplicate check uses the trimmed form.
